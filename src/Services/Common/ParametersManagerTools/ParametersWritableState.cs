@@ -1,0 +1,14 @@
+using log4net;
+
+namespace ATV71Dtm.Services.Common.ParametersManagerTools
+{
+    /// <summary>
+    /// Values describing whether parameters can be written at the moment.
+    /// </summary>
+    public enum ParametersWritableState
+    {
+        Steady,
+        Running,
+        ForcedLocal
+    }
+}
