@@ -4,6 +4,9 @@ namespace Program.Tests
     using ATV71Dtm.Drive.DeviceServices.Common.Tools;
     using ATV71Dtm.Services.Common.Common.DtmStorage;
     using DD.FM.Architecture;
+    using log4net;
+    using log4net.Appender;
+    using log4net.Config;
     using ParametersManager.Architecture;
     using ParametersManager.Valorizations.Attributes;
     using ParametersManager.Valorizations.Configurations;
@@ -132,12 +135,15 @@ namespace Program.Tests
             Assert.Null(FunctionsManagerTools._GetFunctionStatusParameter(kernel, "Z"));
             Assert.Null(Enable(kernel, "Z"));
 
+            MemoryAppender appender = new MemoryAppender();
+            BasicConfigurator.Configure(LogManager.GetRepository(typeof(FunctionsManagerTools).Assembly), appender);
             Kernel kernelWithoutBrick = new Kernel("D2");
             kernelWithoutBrick.ServicesManager.RegisterSynchronousService("DtmStorage", new DtmStorageService().Execute);
             Assert.Null(FunctionsManagerTools._GetFunctionsManagerBrick(kernelWithoutBrick));
             Assert.Null(FunctionsManagerTools._GetFunctionsProvider(kernelWithoutBrick));
             Assert.Null(FunctionsManagerTools._GetFunctionsParametersManager(kernelWithoutBrick));
             Assert.Null(Enable(kernelWithoutBrick, "B"));
+            Assert.Contains(appender.GetEvents(), loggingEvent => loggingEvent.RenderedMessage.Contains("can not find functions manager from path \"D2#FunctionModule#FunctionModule.DD.UserFunctions\""));
         }
 
         [Fact]

@@ -338,6 +338,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             if (functionsManager == null)
             {
                 string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotFindFunctionsManagerFromPath, typeof(FunctionsManagerTools).FullName, _FunctionNameGetFunctionsManagerBrick, string.Format(_FunctionsManagerPath, this.kernel.DomainId));
+                this.DebugLogger.Error(message);
             }
             return functionsManager;
         }
@@ -353,6 +354,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             if (functionsProvider == null)
             {
                 string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotFindFunctionsProvider, typeof(FunctionsManagerTools).FullName, _FunctionNameGetFunctionsProvider, string.Format(_FunctionsManagerPath, this.kernel.DomainId));
+                this.DebugLogger.Error(message);
             }
             return functionsProvider;
         }
@@ -368,6 +370,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             if (functionsParametersManager == null)
             {
                 string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotGetFunctionsParametersManager, typeof(FunctionsManagerTools).FullName, _FunctionNameGetFunctionsParametersManager, string.Format(_FunctionsManagerPath, this.kernel.DomainId));
+                this.DebugLogger.Error(message);
             }
             return functionsParametersManager;
         }
