@@ -66,7 +66,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         const string _FunctionNameDeactivateFunction = "DeactivateFunction";
         const string _FunctionNameGetFunctionsManagerBrick = "_GetFunctionsManagerBrick";
         const string _FunctionNameGetFunctionsProvider = "_GetFunctionsProvider";
-        const string _FunctionNameFunctionsManagerTools = "_GetFunctionsManagerTools";
+        const string _FunctionNameGetFunctionsManagerTools = "_GetFunctionsManagerTools";
         const string _FunctionNameGetFunctionsParametersManager = "_GetFunctionsParametersManager";
         const string _FunctionNameRelease = "Release";
 
@@ -281,11 +281,11 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                     bool functionManagersPresents = this.activeFunctionPathesFunctionManagers.ContainsKey(activatedFunctionPath);
                     if (functionManagersPresents == true)
                     {
-                        List<FunctionManager> activeFunctionManager = this.activeFunctionPathesFunctionManagers[activatedFunctionPath];
-                        int functionManagersCount = activeFunctionManager.Count;
+                        List<FunctionManager> activeFunctionManagers = this.activeFunctionPathesFunctionManagers[activatedFunctionPath];
+                        int functionManagersCount = activeFunctionManagers.Count;
                         for (int functionManagerIndex = 0; functionManagerIndex < functionManagersCount; functionManagerIndex++)
                         {
-                            FunctionManager functionManager = activeFunctionManager[functionManagerIndex];
+                            FunctionManager functionManager = activeFunctionManagers[functionManagerIndex];
                             functionManager.Disable(activatedFunctionPath);
                         }
                     }
@@ -311,11 +311,11 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                     bool functionManagersPresents = this.activeFunctionPathesFunctionManagers.ContainsKey(deactivatedFunctionPath);
                     if (functionManagersPresents == true)
                     {
-                        List<FunctionManager> activeFunctionManager = this.activeFunctionPathesFunctionManagers[deactivatedFunctionPath];
-                        int functionManagersCount = activeFunctionManager.Count;
+                        List<FunctionManager> activeFunctionManagers = this.activeFunctionPathesFunctionManagers[deactivatedFunctionPath];
+                        int functionManagersCount = activeFunctionManagers.Count;
                         for (int functionManagerIndex = 0; functionManagerIndex < functionManagersCount; functionManagerIndex++)
                         {
-                            FunctionManager functionManager = activeFunctionManager[functionManagerIndex];
+                            FunctionManager functionManager = activeFunctionManagers[functionManagerIndex];
                             functionManager.Enable(deactivatedFunctionPath);
                         }
                     }
@@ -436,7 +436,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             /// Owner id used for a function that was already off when its manager was initialized.
             /// </summary>
             const string _InitializeSenderId = "InitializeSender";
-            const string _UknownSenderId = "UnknownSender";
+            const string _UnknownSenderId = "UnknownSender";
 
             readonly string functionParametersManagerPath = string.Empty;
 
@@ -582,8 +582,8 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                             this.DebugLogger.Error(message);
                         }
                     }
-                    bool funcitonCanBeEnabled = !this.CanBeEnable();
-                    if (funcitonCanBeEnabled == true && EnableAttribute != null)
+                    bool functionCanNotBeEnabled = !this.CanBeEnable();
+                    if (functionCanNotBeEnabled == true && EnableAttribute != null)
                     {
                         if (EnableAttribute.AsBoolean() == true)
                         {
@@ -648,8 +648,8 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
             {
                 lock (this.disableCountLockObject)
                 {
-                    bool funcitonCanBeEnabled = this.CanBeEnable();
-                    if (funcitonCanBeEnabled == true && EnableAttribute != null)
+                    bool functionCanBeEnabled = this.CanBeEnable();
+                    if (functionCanBeEnabled == true && EnableAttribute != null)
                     {
                         bool isEnabled = EnableAttribute.AsBoolean();
                         if (isEnabled == false)
@@ -790,7 +790,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                 {
                     lock (this.disableCountLockObject)
                     {
-                        string senderId = _UknownSenderId;
+                        string senderId = _UnknownSenderId;
                         if (sender != null)
                         {
                             senderId = sender.ToString();
@@ -829,8 +829,8 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                                     this.DebugLogger.Error(message);
                                 }
                             }
-                            bool functionCanNotBeEnabled = this.CanBeEnable();
-                            if (functionCanNotBeEnabled == true)
+                            bool functionCanBeEnabled = this.CanBeEnable();
+                            if (functionCanBeEnabled == true)
                             {
                                 EnableAttribute.ChangeFrom(this, true);
                             }
@@ -939,7 +939,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                 {
                     if (DebugLogger.IsErrorEnabled == true)
                     {
-                        string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotGetFunctionsManagerTools, typeof(FunctionsManagerTools).FullName, _FunctionNameFunctionsManagerTools);
+                        string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotGetFunctionsManagerTools, typeof(FunctionsManagerTools).FullName, _FunctionNameGetFunctionsManagerTools);
                         DebugLogger.Error(message);
                     }
                 }
