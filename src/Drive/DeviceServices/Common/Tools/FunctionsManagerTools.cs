@@ -719,7 +719,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                     if (ownerIdPresent == true && this.disableCounts[ownerId] > _DisableCountInitialValue)
                     {
                         this.disableCounts[ownerId] = this.disableCounts[ownerId] - 1;
-                        if (this.disableCounts[ownerId] <= 0)
+                        if (this.disableCounts[ownerId] <= _DisableCountInitialValue)
                         {
                             this.disableCounts.Remove(ownerId);
                         }
