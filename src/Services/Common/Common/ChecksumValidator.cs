@@ -19,10 +19,10 @@ namespace ATV71Dtm.Services.Common.Common
             {
                 using (MD5 md5 = MD5.Create())
                 {
-                    using (FileStream fielStream = File.OpenRead(dllPath))
+                    using (FileStream fileStream = File.OpenRead(dllPath))
                     {
                         // The hash is always 16 bytes, so a key of any other length cannot match.
-                        byte[] valueHashed = md5.ComputeHash(fielStream);
+                        byte[] valueHashed = md5.ComputeHash(fileStream);
 
                         // dKeys is enumerated only once and stops at the first match; a null
                         // collection throws here.
