@@ -86,7 +86,7 @@ namespace ATV71Dtm.Services.Common.Common
                 {
                     // The formatted message is built and then dropped; nothing is logged or
                     // thrown, and the method returns false.
-                    string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotFindService, typeof(DataStorageTools).GetType().FullName, _FunctionNameStoreDtmData, "DtmStorage");
+                    string.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotFindService, typeof(DataStorageTools).FullName, _FunctionNameStoreDtmData, "DtmStorage");
                 }
             }
 
@@ -94,7 +94,7 @@ namespace ATV71Dtm.Services.Common.Common
             {
                 // A null kernel yields false with no exception; the message is formatted and
                 // discarded.
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameStoreDtmData, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameStoreDtmData, _ParameterNameKernel);
             }
 
             return result;
@@ -144,7 +144,7 @@ namespace ATV71Dtm.Services.Common.Common
 
             else
             {
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameGetDtmData, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameGetDtmData, _ParameterNameKernel);
             }
 
             return result;
@@ -170,7 +170,7 @@ namespace ATV71Dtm.Services.Common.Common
 
             else
             {
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameGetDtmDataWithStore, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameGetDtmDataWithStore, _ParameterNameKernel);
             }
 
             return result;
@@ -196,7 +196,7 @@ namespace ATV71Dtm.Services.Common.Common
 
             else
             {
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameGetDtmDataWithCreate, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameGetDtmDataWithCreate, _ParameterNameKernel);
             }
 
             return result;
@@ -220,7 +220,7 @@ namespace ATV71Dtm.Services.Common.Common
 
             else
             {
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameGetDtmDataWithCreate, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameGetDtmDataWithCreate, _ParameterNameKernel);
             }
 
             return result;
@@ -274,7 +274,7 @@ namespace ATV71Dtm.Services.Common.Common
 
             else
             {
-                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).GetType().FullName, _FunctionNameRemoveDtmData, _ParameterNameKernel);
+                string.Format(CultureInfo.InvariantCulture, _ErrorMsgParameterCanNotBeNull, typeof(DataStorageTools).FullName, _FunctionNameRemoveDtmData, _ParameterNameKernel);
             }
 
             return result;
