@@ -1,5 +1,3 @@
-using log4net;
-
 namespace ATV71Dtm.Services.Common.ParametersManagerTools
 {
     /// <summary>
