@@ -74,7 +74,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
         const string _ErrorMsgCanNotFindFunctionsProvider = "{0}-{1} : error : can not find functions provider.";
         const string _ErrorMsgCanNotGetFunctionsManagerTools = "{0}-{1} : error : can not get FunctionsManagerTools instance.";
         const string _ErrorMsgCanNotGetFunctionsParametersManager = "{0}-{1} : error : can not get functions parameters manager.";
-        const string _ErrorMsgFunctionHasRemaindingLink = "{0}-{1} : error : function with path \"{2}\" has remainding link with function with path \"{3}\".";
+        const string _ErrorMsgFunctionHasRemainingLink = "{0}-{1} : error : function with path \"{2}\" has remainding link with function with path \"{3}\".";
         const string _ErrorMsgFunctionsManagerToolsNotInitialized = "{0}-{1} : error : call to a functions manager tools function when functions manager tools not initialized.";
 
         const string _StorageId = "FunctionsManagerTools";
@@ -120,7 +120,7 @@ namespace ATV71Dtm.Drive.DeviceServices.Common.Tools
                             int activeFunctionPathesToDisableCount = activeFunctionPathesToDisable.Count;
                             for (int activeFunctionPathesToDisableIndex = 0; activeFunctionPathesToDisableIndex < activeFunctionPathesToDisableCount; activeFunctionPathesToDisableIndex++)
                             {
-                                string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgFunctionHasRemaindingLink, this.GetType().FullName, _FunctionNameRelease, functionManagerEntry.Key, activeFunctionPathesToDisable[activeFunctionPathesToDisableIndex]);
+                                string message = string.Format(CultureInfo.InvariantCulture, _ErrorMsgFunctionHasRemainingLink, this.GetType().FullName, _FunctionNameRelease, functionManagerEntry.Key, activeFunctionPathesToDisable[activeFunctionPathesToDisableIndex]);
                                 this.DebugLogger.Error(message);
                             }
                         }
